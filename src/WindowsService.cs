@@ -1,0 +1,43 @@
+using System;
+using System.ServiceProcess;
+using PELDEBEX.Library.CommonLibrary;
+namespace PELDEBEX.Library.WindowsService
+{
+    public partial class EmptyServiceController : IServiceController
+    {
+        #region IServiceController Members
+        public int StartPercent {get;set;}
+        public int TotalPercent { get; set; }
+        public ServiceControllerStatus Status
+        {
+            get 
+            { 
+                return ServiceControllerStatus.Running;
+            }
+        }
+        public void StartWithProgress(TimeSpan estimateTime)
+        {
+ 
+        }
+        public void Stop()
+        {
+        }
+        public void StopWithProgress(TimeSpan estimateTime)
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+        #endregion
+        #region IProgress Members
+
+        public event EventHandler<ProgressEventArgs> Progress = delegate { };
+
+        public event EventHandler<EventArgs> Completed = delegate { };
+
+        public event EventHandler<PELDEBEXFailedEventArgs> Failed = delegate { };
+
+        #endregion
+    }             
+}
