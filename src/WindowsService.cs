@@ -1,6 +1,6 @@
 using System;
 using System.ServiceProcess;
-using PELDEBEX.Library.CommonLibrary;
+using PELDEBEX.Utils.Common;
 namespace PELDEBEX.Library.WindowsService
 {
     public partial class EmptyServiceController : IServiceController
@@ -14,6 +14,9 @@ namespace PELDEBEX.Library.WindowsService
             { 
                 return ServiceControllerStatus.Running;
             }
+        }
+        public void Start()
+        {
         }
         public void StartWithProgress(TimeSpan estimateTime)
         {
@@ -34,9 +37,9 @@ namespace PELDEBEX.Library.WindowsService
 
         public event EventHandler<ProgressEventArgs> Progress = delegate { };
 
-        public event EventHandler<EventArgs> Completed = delegate { };
+        public event EventHandler<EventArgs> Complete = delegate { };
 
-        public event EventHandler<PELDEBEXFailedEventArgs> Failed = delegate { };
+        public event EventHandler<PELDEBEXFailedEventArgs> Error = delegate { };
 
         #endregion
     }             

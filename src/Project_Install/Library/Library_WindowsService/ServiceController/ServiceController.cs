@@ -272,7 +272,14 @@ namespace PELDEBEX.Library.WindowsService
 
                     // Timeout 5 分鐘 (300000 ms)
                     var serviceTimeout = TimeSpan.FromMilliseconds(300000);
-                    this.serviceController.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, serviceTimeout);
+                    try
+                    {
+                        this.serviceController.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, serviceTimeout);
+                    }
+                    catch (TimeoutException)
+                    {
+                    }
+
                     this.serviceController.Refresh();
 
                     if (this.serviceController.Status == System.ServiceProcess.ServiceControllerStatus.StopPending)

@@ -1,0 +1,7 @@
+namespace PELDEBEX.Client.Language
+{
+    public interface ILanguageService
+    {
+        string GetString(string text);
+    }
+}

@@ -1,0 +1,7 @@
+namespace PELDEBEX.Utils.Common
+{
+    public interface IThread
+    {
+        void Sleep(int millisecondsTimeout);
+    }
+}
