@@ -41,27 +41,27 @@ namespace PELDEBEX.Library.WindowsService
         {
             add
             {
-                var handler = this.progress;
-                EventHandler<ProgressEventArgs> hander2;
+                var current = this.progress;
+                EventHandler<ProgressEventArgs> original;
                 do
                 {
-                    hander2 = handler;
-                    var delegate3 = (EventHandler<ProgressEventArgs>)Delegate.Combine(hander2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.progress, delegate3, hander2);
+                    original = current;
+                    var combined = (EventHandler<ProgressEventArgs>)Delegate.Combine(original, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.progress, combined, original);
                 }
-                while (handler != hander2);
+                while (current != original);
             }
             remove
             {
-                var handler = this.progress;
-                EventHandler<ProgressEventArgs> hander2;
+                var current = this.progress;
+                EventHandler<ProgressEventArgs> original;
                 do
                 {
-                    hander2 = handler;
-                    var delegate3 = (EventHandler<ProgressEventArgs>)Delegate.Remove(hander2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.progress, delegate3, hander2);
+                    original = current;
+                    var remaining = (EventHandler<ProgressEventArgs>)Delegate.Remove(original, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.progress, remaining, original);
                 }
-                while (handler != hander2);
+                while (current != original);
             }
         }
 
@@ -69,27 +69,27 @@ namespace PELDEBEX.Library.WindowsService
         {
             add
             {
-                var handler = this.complete;
-                EventHandler<EventArgs> hander2;
+                var current = this.complete;
+                EventHandler<EventArgs> original;
                 do
                 {
-                    hander2 = handler;
-                    var delegate3 = (EventHandler<EventArgs>)Delegate.Combine(hander2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.complete, delegate3, hander2);
+                    original = current;
+                    var combined = (EventHandler<EventArgs>)Delegate.Combine(original, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.complete, combined, original);
                 }
-                while (handler != hander2);
+                while (current != original);
             }
             remove
             {
-                var handler = this.complete;
-                EventHandler<EventArgs> hander2;
+                var current = this.complete;
+                EventHandler<EventArgs> original;
                 do
                 {
-                    hander2 = handler;
-                    var delegate3 = (EventHandler<EventArgs>)Delegate.Remove(hander2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.complete, delegate3, hander2);
+                    original = current;
+                    var remaining = (EventHandler<EventArgs>)Delegate.Remove(original, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.complete, remaining, original);
                 }
-                while (handler != hander2);
+                while (current != original);
             }
         }
 
@@ -97,27 +97,27 @@ namespace PELDEBEX.Library.WindowsService
         {
             add
             {
-                var handler = this.error;
-                EventHandler<PELDEBEXFailedEventArgs> hander2;
+                var current = this.error;
+                EventHandler<PELDEBEXFailedEventArgs> original;
                 do
                 {
-                    hander2 = handler;
-                    var delegate3 = (EventHandler<PELDEBEXFailedEventArgs>)Delegate.Combine(hander2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.error, delegate3, hander2);
+                    original = current;
+                    var combined = (EventHandler<PELDEBEXFailedEventArgs>)Delegate.Combine(original, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.error, combined, original);
                 }
-                while (handler != hander2);
+                while (current != original);
             }
             remove
             {
-                var handler = this.error;
-                EventHandler<PELDEBEXFailedEventArgs> hander2;
+                var current = this.error;
+                EventHandler<PELDEBEXFailedEventArgs> original;
                 do
                 {
-                    hander2 = handler;
-                    var delegate3 = (EventHandler<PELDEBEXFailedEventArgs>)Delegate.Remove(hander2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.error, delegate3, hander2);
+                    original = current;
+                    var remaining = (EventHandler<PELDEBEXFailedEventArgs>)Delegate.Remove(original, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.error, remaining, original);
                 }
-                while (handler != hander2);
+                while (current != original);
             }
         }
 
