@@ -133,11 +133,9 @@ namespace PELDEBEX.Library.WindowsService
                     // 逾時 300+ 秒
                     for (var i = 0; i < 100; i++)
                     {
-                        var timespan = TimeSpan.FromMilliseconds(3000);
-
                         try
                         {
-                            this.serviceController.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, timespan);                            
+                            this.serviceController.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(3000));
                         }
                         catch (TimeoutException)
                         {
@@ -374,8 +372,7 @@ namespace PELDEBEX.Library.WindowsService
             {
                 try
                 {
-                    var status = this.serviceController.Status;
-                    return (ServiceControllerStatus)Enum.Parse(typeof(ServiceControllerStatus), status.ToString());
+                    return this.serviceController.Status;
                 }
                 catch (System.ComponentModel.Win32Exception ex)
                 {
