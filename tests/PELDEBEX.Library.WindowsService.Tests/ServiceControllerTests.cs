@@ -6,21 +6,21 @@ using static PELDEBEX.Library.WindowsService.Tests.MarkingLanguageService;
 
 namespace PELDEBEX.Library.WindowsService.Tests
 {
-    // The jobs, through the public constructor and so through SystemServiceController and the Service Control Manager
+    // What a caller does, through the public constructor and so through SystemServiceController and the Service Control Manager
     // (the stand-in in stubs/ off Windows, which knows the services named in SERVICES, each under its own name here).
-    public class ServiceControllerJobTests
+    public class ServiceControllerTests
     {
         private readonly List<string> events = new List<string>();
 
-        public ServiceControllerJobTests()
+        public ServiceControllerTests()
         {
-            Environment.SetEnvironmentVariable("SERVICES", "JobStart,JobStartWithProgress,JobStop,JobStopWithProgress,JobStatus");
+            Environment.SetEnvironmentVariable("SERVICES", "Start,StartWithProgress,Stop,StopWithProgress,Status");
         }
 
         [Fact]
         public void StartReturnsOnceRunning()
         {
-            using var serviceController = this.Create("JobStart");
+            using var serviceController = this.Create("Start");
 
             serviceController.Start();
 
@@ -30,18 +30,18 @@ namespace PELDEBEX.Library.WindowsService.Tests
         [Fact]
         public void StartWithProgressReportsThenCompletes()
         {
-            using var serviceController = this.Create("JobStartWithProgress");
+            using var serviceController = this.Create("StartWithProgress");
 
             serviceController.StartWithProgress(TimeSpan.FromSeconds(6));
 
-            Assert.Equal(new[] { $"Progress 50 {Text("Message_StartService", "JobStartWithProgress")}", "Complete" }, this.events);
+            Assert.Equal(new[] { $"Progress 50 {Text("Message_StartService", "StartWithProgress")}", "Complete" }, this.events);
             Assert.Equal(ServiceControllerStatus.Running, serviceController.Status);
         }
 
         [Fact]
         public void StopReturnsOnceStopped()
         {
-            using var serviceController = this.Create("JobStop");
+            using var serviceController = this.Create("Stop");
             serviceController.Start();
 
             serviceController.Stop();
@@ -52,19 +52,19 @@ namespace PELDEBEX.Library.WindowsService.Tests
         [Fact]
         public void StopWithProgressReportsThenCompletes()
         {
-            using var serviceController = this.Create("JobStopWithProgress");
+            using var serviceController = this.Create("StopWithProgress");
             serviceController.Start();
 
             serviceController.StopWithProgress(TimeSpan.FromSeconds(6));
 
-            Assert.Equal(new[] { $"Progress 50 {Text("Message_StopService", "JobStopWithProgress")}", "Complete" }, this.events);
+            Assert.Equal(new[] { $"Progress 50 {Text("Message_StopService", "StopWithProgress")}", "Complete" }, this.events);
             Assert.Equal(ServiceControllerStatus.Stopped, serviceController.Status);
         }
 
         [Fact]
         public void StatusIsReadFromTheSystem()
         {
-            using var serviceController = this.Create("JobStatus");
+            using var serviceController = this.Create("Status");
 
             Assert.Equal(ServiceControllerStatus.Stopped, serviceController.Status);
         }
@@ -72,7 +72,7 @@ namespace PELDEBEX.Library.WindowsService.Tests
         [Fact]
         public void StatusOfAnUnknownServiceThrowsServiceControllerException()
         {
-            using var serviceController = this.Create("JobMissing");
+            using var serviceController = this.Create("Missing");
 
             var exception = Assert.Throws<ServiceControllerException>(() => serviceController.Status);
 
